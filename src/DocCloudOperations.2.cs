@@ -92,6 +92,23 @@ namespace PDFReview
                 }
                 return null;  
             }
+
+            /// <summary>
+            /// Returns BH's discovery document (download, upload, metadata) as an ExpandoObject, or
+            /// null on any status other than 200 OK.
+            /// </summary>
+            public static dynamic GetBaseURIs(string accessToken)
+            {
+                return GetJson<ExpandoObject>(Globals.BHAPI.Prod.Endpoint, "/discovery", "application/vnd.adobe.dex+json;version=1", accessToken);
+            }
+
+            /// <summary>
+            /// Returns the asset's name, content_type and size, or null on any status other than 200 OK.
+            /// </summary>
+            public static Dictionary<string, Object> GetFileMetadata(string fileID, string accessToken)
+            {
+                return GetJson<Dictionary<string, Object>>(BHbaseURIs.metadata, "/assets/" + fileID + "/metadata", "application/vnd.adobe.dex+json;version=1", accessToken);
+            }
         }
 
         public partial class DCAPI
@@ -122,6 +139,56 @@ namespace PDFReview
                 }
                 return null;
             }           
+
+            /// <summary>
+            /// Returns the asset's asset_id, name, type and size, or null on any status other than 200 OK.
+            /// </summary>
+            public static Dictionary<string, Object> GetFileMetadata(string fileID, string accessToken)
+            {
+                return GetJson<Dictionary<string, Object>>(DCbaseURIs.metadata, "/assets/" + fileID + "/metadata", "application/vnd.adobe.dc+json", accessToken);
+            }
+        }
+
+        public partial class SnTAPI
+        {
+            /// <summary>
+            /// Posts one review of all the files for all the reviewers to the review URI of DC's
+            /// discovery document. Returns the item summaries, or null when the service does not
+            /// answer 201 Created. Expiration is not sent yet.
+            /// </summary>
+            public static string SendForReview(Dictionary<string, Object>[] files, string[] emailIDs, string emailSubject, string emailMessage, string accessToken, string expiration)
+            {
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                RestClient client = new RestClient(DCbaseURIs.review);
+                RestRequest request = new RestRequest("/reviews", Method.POST);
+                request.AddHeader("Authorization", "Bearer " + accessToken);
+                Dictionary<string, object> body = new Dictionary<string, object>();
+                body.Add("files", files);
+                body.Add("reviewers", emailIDs);
+                body.Add("subject", emailSubject);
+                body.Add("message", emailMessage);
+                request.AddParameter("application/json", JsonConvert.SerializeObject(body), ParameterType.RequestBody);
+                IRestResponse response = client.Execute(request);
+                SharePointOnlineConnector.Logger.WriteStringLog("SendForReview:Response" + response.Content);
+                return response.StatusCode == HttpStatusCode.Created ? response.Content : null;
+            }
+        }
+
+        /// <summary>
+        /// GETs resource under baseUri with the Bearer token and returns the JSON answer as T, or
+        /// null on any status other than 200 OK.
+        /// </summary>
+        private static T GetJson<T>(string baseUri, string resource, string accept, string accessToken) where T : class
+        {
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            RestClient client = new RestClient(baseUri);
+            RestRequest request = new RestRequest(resource);
+            request.AddHeader("Accept", accept);
+            request.AddHeader("Authorization", $"Bearer {accessToken}");
+            IRestResponse response = client.Execute(request);
+            if (response.StatusCode == HttpStatusCode.OK)
+                return JsonConvert.DeserializeObject<T>(response.Content, new ExpandoObjectConverter());
+            return null;
         }
     }
 }

@@ -13,6 +13,37 @@ namespace PDFReview
 {
     public partial class DocCloudOperations
     {
+        private static ApiProvider apiProvider;
+        private static Env env;
+        // Discovery documents that InitBaseURIs stores, read by member name.
+        private static dynamic DCbaseURIs;
+        private static dynamic BHbaseURIs;
+
+        private static readonly Dictionary<string, string> _mappings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            { ".pdf", "application/pdf" },
+            { ".doc", "application/msword" },
+            { ".docx", "application/vnd.openxmlformats-officedocument.wordprocessingml.document" },
+            { ".xls", "application/vnd.ms-excel" },
+            { ".xlsx", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" },
+            { ".ppt", "application/vnd.ms-powerpoint" },
+            { ".pptx", "application/vnd.openxmlformats-officedocument.presentationml.presentation" },
+            { ".txt", "text/plain" },
+            { ".rtf", "application/rtf" },
+            { ".csv", "text/csv" },
+            { ".htm", "text/html" },
+            { ".html", "text/html" },
+            { ".xml", "application/xml" },
+            { ".jpg", "image/jpeg" },
+            { ".jpeg", "image/jpeg" },
+            { ".png", "image/png" },
+            { ".gif", "image/gif" },
+            { ".bmp", "image/bmp" },
+            { ".tif", "image/tiff" },
+            { ".tiff", "image/tiff" },
+            { ".zip", "application/zip" }
+        };
+
          /// <summary>
          /// Provider and environment are static and shared by all callers; set them before
          /// GetAccessToken, Logout or SendForReview.
