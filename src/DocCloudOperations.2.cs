@@ -70,7 +70,7 @@ namespace PDFReview
                     request.AddHeader("Accept","application/vnd.adobe.dex+json;version=1");                                     
                     request.AddHeader("Authorization", "Bearer " + accessToken);
                     request.AddHeader("Content-Type", "multipart/mixed");
-                    request.AddFileBytes("file", bytes, fileName, "application/octet-stream");                   
+                    request.AddFileBytes("file", bytes, fileName, mimeType);                   
                     Dictionary<string, object> body = new Dictionary<string, object>();
                     // Asks the service to rename on a name clash instead of rejecting the upload.
                     body.Add("on_dup_name", "auto_rename");
