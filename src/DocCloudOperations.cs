@@ -163,8 +163,8 @@ namespace PDFReview
         /// </summary>
         /// <param name="fileID"></param> The file being sent for review
         /// <param name="emailID"></param> Email ID of the reviewer
-        /// <param name="emailSubject"></param> Subject of the mail to the reviewer. Currently this is set to email subject.
-        /// <param name="emailMessage"></param> Message to sent. // currently not used.
+        /// <param name="emailSubject"></param> Subject of the mail to the reviewer.
+        /// <param name="emailMessage"></param> Message to sent.
         /// <param name="accessToken"></param> Auth token
         /// <param name="expiration"></param> Currently not used to set the expiration for link, can be used later.
         /// <returns></returns>
@@ -172,9 +172,7 @@ namespace PDFReview
         {
             string[] fileIDs = { fileID };
             string[] emailIDs = { emailID };
-            // Passes emailSubject twice, so the caller's emailMessage is dropped and the subject
-            // is sent as the message.
-            return SendForReview(fileIDs, emailIDs, emailSubject, emailSubject, accessToken, expiration);
+            return SendForReview(fileIDs, emailIDs, emailSubject, emailMessage, accessToken, expiration);
         }
 
         /// <summary>
@@ -182,8 +180,8 @@ namespace PDFReview
         /// </summary>
         /// <param name="fileIDs"></param> The array of files being sent for review
         /// <param name="emailID"></param> Email ID of the reviewer
-        /// <param name="emailSubject"></param> Subject of the mail to the reviewer. Currently this is set to email subject.
-        /// <param name="emailMessage"></param> Message to sent. // currently not used.
+        /// <param name="emailSubject"></param> Subject of the mail to the reviewer.
+        /// <param name="emailMessage"></param> Message to sent.
         /// <param name="accessToken"></param> Auth token
         /// <param name="expiration"></param> Currently not used to set the expiration for link, can be used later.
         /// <returns></returns> Returns DC API Item Summaries
@@ -191,12 +189,12 @@ namespace PDFReview
         {
             string[] emailIDs = { emailID };
 
-            return SendForReview(fileIDs, emailIDs, emailSubject, emailSubject, accessToken, expiration);
+            return SendForReview(fileIDs, emailIDs, emailSubject, emailMessage, accessToken, expiration);
         }
 
         public static string SendForReview(string fileID, string[] emailIDs, string emailSubject, string emailMessage, string accessToken, string expiration)
         {
-            return SendForReview(new string[] { fileID }, emailIDs, emailSubject, emailSubject, accessToken, expiration);
+            return SendForReview(new string[] { fileID }, emailIDs, emailSubject, emailMessage, accessToken, expiration);
         }
 
         /// <summary>
