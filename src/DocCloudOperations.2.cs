@@ -77,7 +77,6 @@ namespace PDFReview
                     body.Add("parent_id", folderID);
                     body.Add("name", fileName);     
                     request.AddParameter("metadata", JsonConvert.SerializeObject(body), "application/json", ParameterType.GetOrPost);
-                    request.AddParameter("file", bytes, ParameterType.GetOrPost);
                     IRestResponse response = client.Execute(request);
                     SharePointOnlineConnector.Logger.WriteStringLog("UploadFileAsync:Response" + response.Content);
                     if (response.StatusCode == HttpStatusCode.Created)

@@ -98,8 +98,14 @@ namespace DocCloudStub
             else if (route == "POST /bh/assets")
             {
                 string id = Guid.NewGuid().ToString("N");
-                assets[id] = ReadUpload(request.ContentType, body);
-                Reply(context, 201, new { id });
+                Asset asset = ReadUpload(request.ContentType, body);
+                if (asset == null)
+                    Reply(context, 400, new { error = "a form part is sent twice" });
+                else
+                {
+                    assets[id] = asset;
+                    Reply(context, 201, new { id });
+                }
             }
             else if ((match = Regex.Match(route, "^GET /(bh|dc)/assets/([^/]+)/(ftpdf|metadata)$")).Success)
             {
@@ -137,11 +143,12 @@ namespace DocCloudStub
         }
 
         // The upload is multipart: a JSON "metadata" part with name and parent_id, and the file
-        // part that carries a filename.
+        // part that carries a filename. A part name sent twice makes the upload ambiguous: null.
         static Asset ReadUpload(string contentType, byte[] body)
         {
             string boundary = "--" + Regex.Match(contentType, "boundary=\"?([^\";]+)").Groups[1].Value;
             Asset asset = new Asset();
+            HashSet<string> names = new HashSet<string>();
             foreach (string part in Latin1.GetString(body).Split(new[] { boundary }, StringSplitOptions.None))
             {
                 int split = part.IndexOf("\r\n\r\n");
@@ -149,6 +156,8 @@ namespace DocCloudStub
                     continue;
                 string head = part.Substring(0, split);
                 string content = part.Substring(split + 4, part.Length - split - 6);
+                if (!names.Add(Regex.Match(head, "; name=\"([^\"]*)\"").Groups[1].Value))
+                    return null;
                 if (head.Contains("name=\"metadata\""))
                     asset.Name = (string)JObject.Parse(Encoding.UTF8.GetString(Latin1.GetBytes(content)))["name"];
                 else if (head.Contains("filename="))
