@@ -156,9 +156,10 @@ namespace DocCloudStub
                     continue;
                 string head = part.Substring(0, split);
                 string content = part.Substring(split + 4, part.Length - split - 6);
-                if (!names.Add(Regex.Match(head, "; name=\"([^\"]*)\"").Groups[1].Value))
+                string name = Regex.Match(head, "; name=\"([^\"]*)\"").Groups[1].Value;
+                if (!names.Add(name))
                     return null;
-                if (head.Contains("name=\"metadata\""))
+                if (name == "metadata")
                     asset.Name = (string)JObject.Parse(Encoding.UTF8.GetString(Latin1.GetBytes(content)))["name"];
                 else if (head.Contains("filename="))
                 {
