@@ -49,15 +49,13 @@ namespace PDFReview
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 string fileName = Path.GetFileName(filePath);
-                string extn = Path.GetExtension(filePath);
                 string mimeType = DocCloudOperations.GetMimeType(fileName);
-                BinaryReader reader = null;                
                 // The file is opened with FileShare.ReadWrite so it can be read while another
                 // program still holds it open for writing.
                 System.IO.FileStream fileStream = System.IO.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 long length = new System.IO.FileInfo(filePath).Length;
-                byte[] bytes = new byte[length];
-                using (reader = new BinaryReader(fileStream))
+                byte[] bytes;
+                using (BinaryReader reader = new BinaryReader(fileStream))
                 {
                     // ReadBytes takes an int, so the cast limits one upload to files under 2 GB.
                     bytes = reader.ReadBytes((int)length);
@@ -122,8 +120,6 @@ namespace PDFReview
                 RestClient client = new RestClient(Globals.DCAPI.Prod.Endpoint);
                 RestRequest request;
                 IRestResponse response;
-                Env env = DocCloudOperations.env;
-                client = new RestClient(Globals.DCAPI.Prod.Endpoint);
                 request = new RestRequest("/discovery");
                 request.AddHeader("Accept", "application/vnd.adobe.dc+json;profile=\"https://dc-api-dev.adobe.io/schemas/discovery_v1.json\"");
                 request.AddHeader("Authorization", $"Bearer {accessToken}");

@@ -79,24 +79,19 @@ namespace PDFReview
             string accessToken;
             try
             {
-                Env env = DocCloudOperations.env;
                 string tokenSiteRoot = Globals.IMS.Prod.AuthorizationEndpoint;
                 Uri siteRoot = new Uri(tokenSiteRoot);
-                string scheme = siteRoot.Scheme;
                 string host = siteRoot.DnsSafeHost;
-                int port = siteRoot.Port;
                 string path = siteRoot.LocalPath;
                 SharePointOnlineConnector.Logger.WriteStringLog("tokenSiteRoot:Complete Path " + path);
-                string auth_uri = scheme + "://" + host;
                 // Login asks the auth client for fresh OAuth tokens and returns null when no
                 // access token comes back; the other branch only validates the site with an
                 // existing token.
                 if (login)
                 {
-                    Dictionary<OauthTokenDataE, Object> tokenDataMap = new Dictionary<OauthTokenDataE, Object>();
                      Controllers.AuthClient authClient = new Controllers.AuthClient(env);
-                     tokenDataMap = authClient.GetOauthTokens(null);
-                    if (tokenDataMap.ContainsKey(OauthTokenDataE.ACCESS_TOKEN) == true)
+                     Dictionary<OauthTokenDataE, Object> tokenDataMap = authClient.GetOauthTokens(null);
+                    if (tokenDataMap.ContainsKey(OauthTokenDataE.ACCESS_TOKEN))
                     {
                         accessToken = tokenDataMap[OauthTokenDataE.ACCESS_TOKEN].ToString();
                     }
