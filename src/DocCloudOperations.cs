@@ -204,26 +204,26 @@ namespace PDFReview
             bool isInvalidFile = false;
 
             // creating metadata array file info. Since each file contains different metadata
-            for (int numMetaFields = 0; numMetaFields < fileIDs.Length; numMetaFields++)
+            for (int fileIndex = 0; fileIndex < fileIDs.Length; fileIndex++)
             {
                 // Each slot gets its own dictionary even when the lookup fails, so the array never
                 // holds null entries.
-                fileMetaDataDict[numMetaFields] = new Dictionary<string, object>();
+                fileMetaDataDict[fileIndex] = new Dictionary<string, object>();
 
                 // Any provider value other than BHAPI falls through to DCAPI.
                 switch (apiProvider)
                 {
                     case ApiProvider.BHAPI:
-                        responseMap = BHAPI.GetFileMetadata(fileIDs[numMetaFields], accessToken);
+                        responseMap = BHAPI.GetFileMetadata(fileIDs[fileIndex], accessToken);
                         if (responseMap != null)
                         {
                             // BHAPI keeps the caller's file id, while DCAPI uses the asset_id from
                             // its response, so the ids sent on may differ from those passed in.
                             // Both fill the same four keys that SnTAPI.SendForReview receives.
-                            fileMetaDataDict[numMetaFields].Add("id", fileIDs[numMetaFields]);
-                            fileMetaDataDict[numMetaFields].Add("name", responseMap["name"]);
-                            fileMetaDataDict[numMetaFields].Add("content_type", responseMap["content_type"]);
-                            fileMetaDataDict[numMetaFields].Add("size", responseMap["size"]);
+                            fileMetaDataDict[fileIndex].Add("id", fileIDs[fileIndex]);
+                            fileMetaDataDict[fileIndex].Add("name", responseMap["name"]);
+                            fileMetaDataDict[fileIndex].Add("content_type", responseMap["content_type"]);
+                            fileMetaDataDict[fileIndex].Add("size", responseMap["size"]);
                         }
                         else
                             isInvalidFile = true;
@@ -232,13 +232,13 @@ namespace PDFReview
 
                     case ApiProvider.DCAPI:
                     default:
-                        responseMap = DCAPI.GetFileMetadata(fileIDs[numMetaFields], accessToken);
+                        responseMap = DCAPI.GetFileMetadata(fileIDs[fileIndex], accessToken);
                         if (responseMap != null)
                         {
-                            fileMetaDataDict[numMetaFields].Add("id", responseMap["asset_id"]);
-                            fileMetaDataDict[numMetaFields].Add("name", responseMap["name"]);
-                            fileMetaDataDict[numMetaFields].Add("content_type", responseMap["type"]);
-                            fileMetaDataDict[numMetaFields].Add("size", responseMap["size"]);
+                            fileMetaDataDict[fileIndex].Add("id", responseMap["asset_id"]);
+                            fileMetaDataDict[fileIndex].Add("name", responseMap["name"]);
+                            fileMetaDataDict[fileIndex].Add("content_type", responseMap["type"]);
+                            fileMetaDataDict[fileIndex].Add("size", responseMap["size"]);
                         }
                         else
                             isInvalidFile = true;
